@@ -8,8 +8,8 @@ namespace ZalneRia.CablemanagerIntegration
     internal class CableWay
     {
         /// <summary>
-        /// Width, Height and Offsets must be set before GetSegmentsFromElement runs, because every
-        /// segment copies them and the fill percentage divides by Width.
+        /// Width, Height, Diameter and Offsets must be set before GetSegmentsFromElement runs, because
+        /// every segment copies them and the fill percentage divides by Width or Diameter.
         /// </summary>
         public CableWay(string startNode, string endNode, Element element)
         {
@@ -107,19 +107,17 @@ namespace ZalneRia.CablemanagerIntegration
 
         /// <summary>
         /// The first digit run in the value is read as a size in millimetres and expressed as a
-        /// share of the width, e.g. "A150" on a 300 mm tray gives 50.
+        /// share of the width, or of the diameter on a round run, e.g. "A150" on a 300 mm tray gives 50.
         /// </summary>
         double GetFillPercentageFromValue(string value)
         {
             int i;
-            // With no digits the match is empty, TryParse fails and the width itself is returned
-            // instead of a percentage.
+            // With no digits the match is empty, TryParse fails and the entry fills the whole run.
             if (Int32.TryParse(Regex.Match(value, @"\d+").Value, out i))
             {
-                // For a round run Width is 0, so this division yields infinity or NaN.
-                return ((double)i / Width) * 100;
+                return ((double)i / (Diameter == 0 ? Width : Diameter)) * 100;
             }
-            return Width;
+            return 100;
         }
 
         string GetSegregationCodeFromValue(string value)
@@ -204,7 +202,7 @@ namespace ZalneRia.CablemanagerIntegration
             return 0;
         }
 
-        double ConvertValueToMM(double value)
+        internal static double ConvertValueToMM(double value)
         {
             // Rounds to whole millimetres so type names and fill ratios use the same figure, e.g.
             // 0.984 ft becomes 300.
