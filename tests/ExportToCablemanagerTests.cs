@@ -51,6 +51,7 @@ namespace ZalneRia.CablemanagerIntegration.Tests
                 "4;FromNode;0_1000_2500",
                 "4;ToNode;6000_1000_2500",
             }, File.ReadAllLines(Path.Combine(folder, "Plant_Parameters.csv")));
+            Directory.Delete(folder, true);
         }
 
         [Fact]
