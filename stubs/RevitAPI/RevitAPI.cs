@@ -63,7 +63,7 @@ namespace Autodesk.Revit.DB
             }
         }
 
-        static double Feet(JsonElement entry, string name) => entry.GetProperty(name).GetDouble() / 304.8;
+        static double Feet(JsonElement entry, string name) => entry.GetProperty(name).GetDouble() / UnitTypeId.Millimeters.UnitsPerFoot;
 
         public string PathName { get; }
     }
