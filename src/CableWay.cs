@@ -115,7 +115,7 @@ namespace ZalneRia.CablemanagerIntegration
             // With no digits the match is empty, TryParse fails and the entry fills the whole run.
             if (Int32.TryParse(Regex.Match(value, @"\d+").Value, out i))
             {
-                return ((double)i / (Diameter == 0 ? Width : Diameter)) * 100;
+                return (i / (Diameter == 0 ? Width : Diameter)) * 100;
             }
             return 100;
         }
