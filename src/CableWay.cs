@@ -32,7 +32,7 @@ namespace ZalneRia.CablemanagerIntegration
                 CablewayType = $"{typeName}_{Diameter}";
                 Shape = "Diameter";
             }
-            WeightFactor = ExportToCablemanager._maxWeightFactor;
+            WeightFactor = ExportToCablemanager._weightFactor;
             ReferenceInstallationMethod = ExportToCablemanager._refInstallationMethod;
             MaxFillFactor = ExportToCablemanager._maxFillFactor;
             Segments = GetSegmentsFromElement(element);

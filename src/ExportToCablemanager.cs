@@ -12,7 +12,7 @@ namespace ZalneRia.CablemanagerIntegration
     [Transaction(TransactionMode.ReadOnly)]
     public class ExportToCablemanager : IExternalCommand
     {
-        internal static double _maxWeightFactor = 1;
+        internal static double _weightFactor = 1;
         internal static string _refInstallationMethod = "E";
         internal static double _maxFillFactor = 1;
         internal static string _segment1 = "Segment 1";
